@@ -3,9 +3,6 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using Microsoft.Win32;
-using dotnetDSSLogger;
-using XMLTool;
-using DateTimeUtil;
 using OptionXML;
 
 namespace OptionManagement

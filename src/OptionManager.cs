@@ -81,7 +81,7 @@ namespace OptionManagement
             }
             // These settings go to the user file, not the profile, and the whole document is
             // rewritten on each call.
-            OptionXml odOptionXml = new OptionXml(strUserFileName);
+            OptionXml odOptionXml = new OptionXml(_strUserFileName);
             if (!odOptionXml.FileSave(odAppliData.XML))
             {
 				iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameSetUsrWcMainWindow, cstrErrorFailedFileSave);
@@ -116,7 +116,7 @@ namespace OptionManagement
 				iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameSetUsrWcTranscribeBar, cstrErrorFailedreplaceXmlNode);
                 return Return.retError;
             }
-            OptionXml odOptionXml = new OptionXml(strUserFileName);
+            OptionXml odOptionXml = new OptionXml(_strUserFileName);
             if (!odOptionXml.FileSave(odAppliData.XML))
             {
 				iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameSetUsrWcTranscribeBar, cstrErrorFailedFileSave);
@@ -151,7 +151,7 @@ namespace OptionManagement
 				iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameSetUsrWcPlaybackControlWindow, cstrErrorFailedreplaceXmlNode);
                 return Return.retError;
             }
-            OptionXml odOptionXml = new OptionXml(strUserFileName);
+            OptionXml odOptionXml = new OptionXml(_strUserFileName);
             if (!odOptionXml.FileSave(odAppliData.XML))
             {
 				iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameSetUsrWcPlaybackControlWindow, cstrErrorFailedFileSave);
@@ -186,7 +186,7 @@ namespace OptionManagement
 				iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameSetUsrWcDirectrecordingWindow, cstrErrorFailedreplaceXmlNode);
                 return Return.retError;
             }
-            OptionXml odOptionXml = new OptionXml(strUserFileName);
+            OptionXml odOptionXml = new OptionXml(_strUserFileName);
             if (!odOptionXml.FileSave(odAppliData.XML))
             {
 				iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameSetUsrWcDirectrecordingWindow, cstrErrorFailedFileSave);
@@ -221,7 +221,7 @@ namespace OptionManagement
 				iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameSetUsrOtherSettings, cstrErrorFailedreplaceXmlNode);
                 return Return.retError;
             }
-            OptionXml odOptionXml = new OptionXml(strUserFileName);
+            OptionXml odOptionXml = new OptionXml(_strUserFileName);
             if (!odOptionXml.FileSave(odAppliData.XML))
             {
 				iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameSetUsrOtherSettings, cstrErrorFailedFileSave);

@@ -1,0 +1,7 @@
+namespace OptionManagement
+{
+    public enum ModelType
+    {
+        DssPlayerStandard = 1
+    }
+}

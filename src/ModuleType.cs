@@ -1,0 +1,10 @@
+namespace OptionManagement
+{
+    public enum ModuleType
+    {
+        typeDM = 1,
+        typeTM,
+        typeMT,
+        typeNotification
+    }
+}

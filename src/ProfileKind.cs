@@ -1,0 +1,8 @@
+namespace OptionManagement
+{
+    public enum ProfileKind
+    {
+        New = 1,
+        Existing
+    }
+}

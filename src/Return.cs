@@ -1,0 +1,11 @@
+namespace OptionManagement
+{
+    public enum Return
+    {
+        retSuccess = 1,
+        retError,
+        retNoFile,
+        retErrAccess,
+        retErrParam
+    }
+}

@@ -1,0 +1,8 @@
+namespace OptionManagement
+{
+    public enum ServerModelType
+    {
+        Author = 1,
+        Transcriptionist = 2
+    }
+}
