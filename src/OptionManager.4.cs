@@ -324,6 +324,7 @@ namespace OptionManagement
                 odInfo.uiOLE = (regKeyOLE == null) ? 0 : Convert.ToUInt32(regKeyOLE.GetValue(cstrRegValOLEType, 0));
 
                 odInfo.strPath = GetMinozaProfileBasePath(cstrProfileLocationFolderName);
+                Directory.CreateDirectory(odInfo.strPath);
                 _odSystemInfo = odInfo;
                 return true;
             }
