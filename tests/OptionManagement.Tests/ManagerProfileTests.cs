@@ -108,6 +108,7 @@ namespace OptionManagement.Tests
             XmlDocument xdProfile = Setup.Load(Setup.LocalProfile);
             Assert.Equal("2", Setup.Text(xdProfile, "/Profile/AuthorInformation/ApplicationStatus/LastFolder"));
             Assert.Equal(Environment.UserName, Setup.Text(xdProfile, "/Profile/IdInformation/Property/Author/UserIdentifier/LoginID"));
+            Assert.Equal("1", Setup.Text(Setup.Load(Setup.LocalProfile + ".bak"), "/Profile/AuthorInformation/ApplicationStatus/LastFolder"));
         }
 
         [Fact]

@@ -148,10 +148,17 @@ namespace OptionManagement.Tests
         public void SaveThatFailedLastTimeIsReportedOnce()
         {
             Setup.Standalone(0);
-            Assert.Equal(Return.retSuccess, new OptionManager().Initialize(ModuleType.typeDM, false));
-            File.Copy(Setup.LocalProfile, Setup.LocalProfile + ".error");
-
             OptionManager manager = new OptionManager();
+            manager.Initialize(ModuleType.typeDM, false);
+            // The profile can't be written while a folder stands in its place.
+            File.Delete(Setup.LocalProfile);
+            Directory.CreateDirectory(Setup.LocalProfile);
+            CfgApplicationStatus clsStatus = new CfgApplicationStatus();
+            clsStatus.XML.LoadXml("<ApplicationStatus><LastFolder>2</LastFolder></ApplicationStatus>");
+            Assert.Equal(Return.retError, manager.SetCfgApplicationStatus(clsStatus));
+            Directory.Delete(Setup.LocalProfile);
+
+            manager = new OptionManager();
             manager.Initialize(ModuleType.typeDM, false);
             Assert.Equal(OpenProfileStatusCode.LASTTIME_SETTINGWASFAILED, Setup.Field(manager, "_openUserProfileStatus"));
             Assert.True(File.Exists(Setup.LocalProfile + ".error.done"));
