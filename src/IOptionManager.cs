@@ -95,9 +95,7 @@ namespace OptionManagement
             arrFolders = new ArrayList();
             foreach (XmlNode xnFolder in xnList.SelectNodes(cstrFolder))
             {
-                CfgFdFolder clsFolder = new CfgFdFolder();
-                clsFolder.XML.AppendChild(clsFolder.XML.ImportNode(xnFolder, true));
-                arrFolders.Add(clsFolder);
+                arrFolders.Add(CopyOf<CfgFdFolder>(xnFolder));
             }
             return Return.retSuccess;
         }
@@ -140,9 +138,7 @@ namespace OptionManagement
             }
             foreach (XmlNode xnElement in clsDevice.XML.DocumentElement.SelectNodes(cstrElementListXPath))
             {
-                CfgElementBase clsElement = new CfgElementBase();
-                clsElement.XML.AppendChild(clsElement.XML.ImportNode(xnElement, true));
-                clsDevice.hstElementList[xnElement.Attributes["type"].Value] = clsElement;
+                clsDevice.hstElementList[xnElement.Attributes["type"].Value] = CopyOf<CfgElementBase>(xnElement);
             }
             return Return.retSuccess;
         }
@@ -184,9 +180,16 @@ namespace OptionManagement
             {
                 return Return.retError;
             }
-            clsObj = new T();
-            clsObj.XML.AppendChild(clsObj.XML.ImportNode(xn, true));
+            clsObj = CopyOf<T>(xn);
             return Return.retSuccess;
+        }
+
+        /// <summary>ノードの写しをルートに持つ設定を作る</summary>
+        private static T CopyOf<T>(XmlNode xn) where T : CfgElementBase, new()
+        {
+            T clsObj = new T();
+            clsObj.XML.AppendChild(clsObj.XML.ImportNode(xn, true));
+            return clsObj;
         }
 
         /// <summary>セクションをプロファイルデータに戻す</summary>

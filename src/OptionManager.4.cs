@@ -265,7 +265,7 @@ namespace OptionManagement
             uiModelType = uiModel;
 
             string strPath;
-            if (!string.IsNullOrEmpty(strProfileName) && Path.IsPathRooted(strProfileName))
+            if (Path.IsPathRooted(strProfileName))
             {
                 strPath = strProfileName;
             }
