@@ -459,8 +459,8 @@ namespace OptionManagement
                 {
                     // The user folder is chosen only when uiApplytothemembers is exactly 1, and
                     // any other value falls back to the default. With defaults of types {1,2,3}
-                    // and user folders {2 (flag 1), 3 (flag 0)}, the result is [user 2, default
-                    // 3].
+                    // and user folders {2 (flag 1), 3 (flag 0)}, the result is [default 1, user
+                    // 2, default 3].
                     if (grpFolder.uiApplytothemembers == 1)
                     {
                         // ユーザー設定を適用
@@ -471,6 +471,11 @@ namespace OptionManagement
                         // デフォルト設定を適用
                         aryDst.Add(aplFolder);
                     }
+                }
+                else
+                {
+                    // ユーザー設定がない場合もデフォルト設定を適用
+                    aryDst.Add(aplFolder);
                 }
             }
 
@@ -505,8 +510,9 @@ namespace OptionManagement
 			foreach (DictionaryEntry de in tblOriginal)
 			{
 				string strKey = (string) de.Key;
-				// This is a plain prefix test with no dot appended, unlike ExtractionTable.
-				if (strKey.IndexOf(key) == 0)
+				// The dot is appended as in ExtractionTable, so "DEVICE.DS-5000" does not match
+				// "DEVICE.DS-5000X.1".
+				if (strKey.IndexOf(key + ".") == 0)
 				{
 					// キーをドットで分割
 					string[] strTabKey = strKey.Split('.');

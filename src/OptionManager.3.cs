@@ -588,7 +588,7 @@ namespace OptionManagement
                 writeOpenFileSuccess = WriteCheck(sb.ToString());
                 if (!writeOpenFileSuccess)
                 {
-                    repositoryWriteEnabled = true;
+                    repositoryWriteEnabled = false;
                 }
                 //このユーザーのプロファイルに破損がないか確認する
                 XmlDocument repositoryProfile = new XmlDocument();

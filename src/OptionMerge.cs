@@ -4,6 +4,7 @@ using System.Text;
 using System.Runtime;
 using System.Xml;
 using System.Collections;
+using System.Text.RegularExpressions;
 using DSS.DSSLogger;
 
 namespace OptionManagement
@@ -29,7 +30,8 @@ namespace OptionManagement
         private const string cstrTagProfileName = "ProfileName";
         private const string cstrTagProfile = "Profile";
         private const string cstrRootNodeName = "#document";
-        private const string cstrAttributeXPathFormat = "[@{0}='{1}']";
+        private const string cstrAttributeXPathFormat = "[@{0}={1}]";
+        private const string cstrLockAttributeXPathPattern = @"\[@(group|fixed)=('[^']*'|concat\(('[^']*'|""'""|,)*\))\]";
         private const string cstrSlash = "/";
         private const string cstrAttributeStartChar = "[";
         private const string cstrCustomFolderXPath = "/Profile/{0}/FolderDesign/FolderList/Folder[@type>='1000']";
@@ -822,9 +824,9 @@ namespace OptionManagement
                     XmlNode xnReplace = xnDst.SelectSingleNode(strXPath);
                     if (xnTarget == null || xnReplace == null) { return false; }
 
-                    // Both values are read but not used. Reading the "fixed" attribute still
-                    // throws if the destination node has no such attribute.
-                    string fixed_ = xnReplace.Attributes[cstrAttributeFixed].Value;
+                    // Both values are read but not used. A destination node without a "fixed"
+                    // attribute gives null.
+                    string fixed_ = xnReplace.Attributes[cstrAttributeFixed]?.Value;
                     string group = xnTarget.Attributes[cstrAttributeGroup].Value;
 
                     XmlDocument xdocRep = xnReplace.OwnerDocument;
@@ -948,8 +950,8 @@ namespace OptionManagement
                 if (xnTarget == null || xnReplace == null) { return false; }
 
                 // This is read before the replacement so the destination's own lock survives the
-                // copy.
-                string fixed_ = xnReplace.Attributes[cstrAttributeFixed].Value;
+                // copy. A node without a "fixed" attribute counts as empty.
+                string fixed_ = xnReplace.Attributes[cstrAttributeFixed]?.Value ?? string.Empty;
                 string group = xnTarget.Attributes[cstrAttributeGroup].Value;
 
                 if (group.CompareTo(string.Empty) != 0) {
@@ -960,7 +962,7 @@ namespace OptionManagement
                         if (fixed_.CompareTo(string.Empty) != 0) {
                         // overwrite attribute
                         XmlNode xnAddRead = xnDst.SelectSingleNode(strXPath);
-                        xnAddRead.Attributes[cstrAttributeFixed].Value = fixed_;
+                        ((XmlElement)xnAddRead).SetAttribute(cstrAttributeFixed, fixed_);
                         }
                     }
                 }
@@ -992,13 +994,14 @@ namespace OptionManagement
             if (string.Compare(xmlNode.Name, cstrRootNodeName) == 0) { return true; }
 
             XmlAttributeCollection xac = xmlNode.Attributes;
-            // Each attribute predicate is inserted at position 0, so the predicates end up in
-            // reverse attribute order after the element name. Both orders select the same node.
-            // Attribute values are inserted unescaped, so a value containing an apostrophe
-            // produces an XPath that does not parse.
-            foreach (XmlAttribute xa in xac) {
+            // Each attribute predicate is inserted at position 0, so the attributes are walked
+            // backwards to keep the document's order, as in "Element[@type='113'][@id='13']". A
+            // value containing an apostrophe is quoted with concat().
+            for (int i = xac.Count - 1; i >= 0; i--) {
+                XmlAttribute xa = xac[i];
+                string strValue = (xa.Value.IndexOf('\'') < 0) ? "'" + xa.Value + "'" : "concat('" + xa.Value.Replace("'", "',\"'\",'") + "')";
                 StringBuilder strbBuf = new StringBuilder();
-                strbBuf.AppendFormat(cstrAttributeXPathFormat, xa.Name.ToString(), xa.Value.ToString());
+                strbBuf.AppendFormat(cstrAttributeXPathFormat, xa.Name.ToString(), strValue);
                 strbXPath.Insert(0, strbBuf.ToString());
             }
             strbXPath.Insert(0, xmlNode.Name);
@@ -1019,12 +1022,10 @@ namespace OptionManagement
             }
             if (bDelAtrb) {
                 foreach (string strXPath in arrXpath) {
-                    // The last "/" can fall inside a predicate value, such as the "DS-5000/5000iD"
-                    // name. In that case the cut happens after that point and the earlier
-                    // predicates are kept.
-                    int iLastSlash = strXPath.LastIndexOf(cstrSlash);
-                    int iAttributeStart = strXPath.IndexOf(cstrAttributeStartChar, iLastSlash);
-                    arrFilter.Add(strXPath.Substring(0, iAttributeStart));
+                    // The lock predicates ("group" and "fixed") are removed from every step, as
+                    // their values differ between profiles. The names and ids stay, so the path
+                    // selects the same node in both.
+                    arrFilter.Add(Regex.Replace(strXPath, cstrLockAttributeXPathPattern, string.Empty));
                 }
             }
             else {

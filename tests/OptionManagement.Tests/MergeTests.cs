@@ -43,7 +43,17 @@ namespace OptionManagement.Tests
             XmlElement xeLock = (XmlElement)xdSrc.SelectSingleNode("/Profile/IdInformation/Management/ProfileLock");
             xeLock.SetAttribute("group", "Sales");
             xeLock.InnerText = "1";
-            OptionManager dst = Open(Setup.DefaultProfile(), "dst");
+            // A group node is found by its names and ids alone: a slash in the device name, and
+            // an ancestor whose lock differs from the destination's.
+            ((XmlElement)xdSrc.SelectSingleNode(cstrUser + "/Device/DeviceList/Device")).SetAttribute("group", "Sales");
+            ((XmlElement)xdSrc.SelectSingleNode(cstrUser + "/UserSetting")).SetAttribute("group", "Sales");
+            XmlElement xeLanguage = (XmlElement)xdSrc.SelectSingleNode(cstrUser + "/UserSetting/General/LanguageSelection/Language");
+            xeLanguage.SetAttribute("group", "Sales");
+            xeLanguage.SetAttribute("fixed", "");
+            xeLanguage.InnerText = "FRA";
+            XmlDocument xdDst = Setup.DefaultProfile();
+            ((XmlElement)xdDst.SelectSingleNode(cstrUser + "/UserSetting/General/LanguageSelection/Language")).SetAttribute("fixed", "");
+            OptionManager dst = Open(xdDst, "dst");
 
             Assert.True(new OptionMerge().Merge(dst, Open(xdSrc, "src")));
 
@@ -53,6 +63,8 @@ namespace OptionManagement.Tests
             Assert.Equal("5", Value(dst, cstrUser + "/FolderDesign/ButtonColor[@group='Sales']"));
             Assert.Equal("1", Value(dst, "/Profile/IdInformation/Management/ProfileLock[@group='Sales']"));
             Assert.Equal(2, dst.OdProfileData.XML.SelectNodes(cstrUser + "/MailFtp/Email/Email/ProfileList/Profile").Count);
+            Assert.NotNull(dst.OdProfileData.getXmlNode(cstrUser + "/Device/DeviceList/Device[@group='Sales']"));
+            Assert.Equal("FRA", Value(dst, cstrUser + "/UserSetting/General/LanguageSelection/Language[@group='Sales']"));
         }
 
         [Fact]
@@ -142,11 +154,16 @@ namespace OptionManagement.Tests
             xeList.SetAttribute("group", "Sales");
             xeList.InnerXml = "<Profile id=\"7\" />";
             Setup.SetText(xdSrc, cstrUser + "/Device/DeviceList/Device/ElementList/Element/Value", "1");
-            OptionManager dst = Open(Setup.DefaultProfile(), "dst");
+            // A second model whose name begins with the first one's.
+            string strDevice2 = "<Device name=\"DS-5000/5000iD2\"><ElementList><Element type=\"114\" id=\"14\"><Value>{0}</Value></Element></ElementList></Device>";
+            Append(xdSrc, cstrUser + "/Device/DeviceList", string.Format(strDevice2, 1));
+            XmlDocument xdDst = Setup.DefaultProfile();
+            Append(xdDst, cstrUser + "/Device/DeviceList", string.Format(strDevice2, 0));
+            OptionManager dst = Open(xdDst, "dst");
             Hashtable tbl = new Hashtable();
             foreach (string strKey in new[] { "Folder.2.Name.Name", "Folder.2.Enabled.Locked",
                 "Folder.2.DocumentType.DocumentType.MP3", "Folder.2.DocumentType.DocumentType.WAV",
-                "WORKFLOW.General.Enabled", "EmailFTP.EMail.Email.ProfileList.Locked", "DEVICE.DS-5000/5000iD.113.Value",
+                "WORKFLOW.General.Enabled", "EmailFTP.EMail.Email.ProfileList.Locked", "DEVICE.DS-5000/5000iD.113.Value", "DEVICE.DS-5000/5000iD2.114.Value",
                 "UPDATE.DictationModule.AutoUpdate", "MANAGEMENT.Logging.Enabled" })
             {
                 tbl[strKey] = true;
@@ -162,6 +179,7 @@ namespace OptionManagement.Tests
             Assert.Equal("1", Value(dst, cstrUser + "/Workflow/Download/Enabled"));
             Assert.NotNull(dst.OdProfileData.getXmlNode(cstrUser + "/MailFtp/Email/Email/ProfileList[@group='Sales']/Profile[@id='7']"));
             Assert.Equal("1", Value(dst, cstrUser + "/Device/DeviceList/Device/ElementList/Element/Value"));
+            Assert.Equal("1", Value(dst, cstrUser + "/Device/DeviceList/Device[@name='DS-5000/5000iD2']/ElementList/Element/Value"));
             Assert.Equal("0", Value(dst, cstrUser + "/Update/DictationModule/AutoUpdate"));
             Assert.Equal("0", Value(dst, cstrUser + "/Management/Logging/Enabled"));
             Assert.Equal("1", Value(dst, cstrUser + "/Management/Permission/Enabled"));
@@ -175,7 +193,7 @@ namespace OptionManagement.Tests
         }
 
         [Fact]
-        public void FolderGroupApplyMergeTakesAUserFolderOnlyWhenItAppliesToTheMembers()
+        public void FolderGroupApplyMergeTakesAUserFolderOnlyWhenItAppliesToTheMembersElseTheDefault()
         {
             Setup.Standalone(0);
             ArrayList arrDefault;
@@ -187,7 +205,7 @@ namespace OptionManagement.Tests
 
             ArrayList arrMerged = GroupApplyProfile.FolderGroupApplyMerge(arrUser, arrDefault);
 
-            Assert.Equal(new object[] { arrUser[0], arrDefault[2] }, arrMerged.ToArray());
+            Assert.Equal(new object[] { arrDefault[0], arrUser[0], arrDefault[2] }, arrMerged.ToArray());
         }
     }
 }

@@ -62,6 +62,14 @@ namespace OptionManagement.Tests
             Assert.Equal("2", Setup.Text(Setup.Load(Setup.LocalProfile + ".repo"), cstrGeneral));
             Assert.Equal(Return.retSuccess, manager.Terminate());
             Assert.False(File.Exists(Setup.RepositoryProfile + ".bak"));
+
+            // A repository profile that cannot be opened for writing is flagged not writable.
+            using (new FileStream(Setup.RepositoryProfile, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                manager = new OptionManager();
+                Assert.Equal(Return.retSuccess, manager.Initialize(ModuleType.typeDM, false));
+                Assert.False((bool)Setup.Field(manager, "repositoryWriteEnabled"));
+            }
         }
 
         [Fact]
