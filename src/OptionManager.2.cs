@@ -365,12 +365,19 @@ namespace OptionManagement
             if( File.Exists( strCfgFile.ToString() ) )
             {
                 XmlDocument xdocument = new XmlDocument();
-                xdocument.Load( strCfgFile.ToString() );
+                XmlNode xnNewRepository = null;
+                try
+                {
+                    xdocument.Load( strCfgFile.ToString() );
+                    xnNewRepository = xdocument.SelectSingleNode( cstrNewRepositoryXPath );
+                }
+                catch( XmlException )
+                {
+                }
 
-                // SelectSingleNode returns null when the redirect file lacks the node, and reading
-                // InnerText would then throw. XML load errors from the line above are not caught
-                // here either.
-                string strPath = xdocument.SelectSingleNode( cstrNewRepositoryXPath ).InnerText;
+                // A redirect file that does not parse or lacks the node gives an empty path, which
+                // is reported as an error below.
+                string strPath = ( xnNewRepository != null ) ? xnNewRepository.InnerText : string.Empty;
 
                 if( strPath.Length > 0 )
                 {
@@ -648,6 +655,7 @@ namespace OptionManagement
                             // This cast throws if the Language value is not a string, and the
                             // catch then makes the whole apply fail.
                             strLang = (String)regkeyDssPlayer.GetValue( "Language" );
+                            regkeyDssPlayer.Close();
 
                             if( ( strLang == null ) || ( strLang == "" ) )
                             {
@@ -973,14 +981,17 @@ namespace OptionManagement
                 // catch returns false. This is the same result as a non-numeric value.
                 if( !( uint.TryParse( regkeyDssPlayer.GetValue( "InstallMode" ).ToString(), out ui ) ) )
                 {
+                    regkeyDssPlayer.Close();
                     return false;
                 }
 
                 uint uiMode = 0;
                 if( !( uint.TryParse( regkeyDssPlayer.GetValue( cstrRegValConfigManagementMode ).ToString(), out uiMode ) ) )
                 {
+                    regkeyDssPlayer.Close();
                     return false;
                 }
+                regkeyDssPlayer.Close();
 
                 // Install mode 2 means central regardless of the config mode. Mode 1 needs config
                 // mode 10 for a workgroup. Any other combination with a config mode other than 0
@@ -1046,6 +1057,7 @@ namespace OptionManagement
                 }
 
                 string strPath = (string)regkeyDssPlayer.GetValue( cstrRegValPath );
+                regkeyDssPlayer.Close();
                 if( string.IsNullOrEmpty( strPath ) )
                 {
                     return string.Empty;

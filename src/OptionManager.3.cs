@@ -183,9 +183,10 @@ namespace OptionManagement
                 if (string.IsNullOrEmpty(uri.Host))
                 {
                     // Uri.Host is empty for a drive path. The drive letter is checked to see
-                    // whether it is a mapped network drive rather than a local root.
+                    // whether it is a mapped network drive (or one not connected) rather than a
+                    // local root.
                     DriveInfo di = new DriveInfo(uri.LocalPath.Substring(0, 1));
-                    if (di.DriveType == DriveType.NoRootDirectory)
+                    if (di.DriveType == DriveType.Network || di.DriveType == DriveType.NoRootDirectory)
                     {
                         // 割当ドライブの場合
                         uint bufferSize = (uint)sb.Capacity;
@@ -866,6 +867,7 @@ namespace OptionManagement
                     // the stored apply date, compared to the second.
                     if (!CompareCustomConfigApplyDate(dtOld, dtLastWrite))
                     {
+                        rk.Close();
                         return false;
                     }
                 }
@@ -881,7 +883,7 @@ namespace OptionManagement
                     {
                         // 管理者権限がない場合は、カスタムConfigファイルを適用しない
                         iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameSelectCustomConfigFile, cstrErrorFailedCheckAuthority);
-
+                        rk.Close();
                         return false;
                     }
                 }
@@ -894,6 +896,7 @@ namespace OptionManagement
                 catch (Exception)
                 {
                     iDssLog_.Fatal(cstrClassNameOptionManager, cstrMethodNameSelectCustomConfigFile, cstrFatalFileCopy);
+                    rk.Close();
                     return false;
                 }
 

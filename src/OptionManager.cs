@@ -256,6 +256,7 @@ namespace OptionManagement
                         return Return.retError;
                     }
                     regKeyTB.SetValue(cstrRegValPath, clsObj.strRepository);
+                    regKeyTB.Close();
                 }
                 else  // Modelless Recorder
                 {
@@ -263,6 +264,7 @@ namespace OptionManagement
                     if (regKeyDSSPlayerPro != null)
                     {
                         regKeyDSSPlayerPro.SetValue(cstrRegValPath, clsObj.strRepository);
+                        regKeyDSSPlayerPro.Close();
                     }
                     RegistryKey regKeyDSSOLE = Registry.CurrentUser.OpenSubKey(cstrRegKeyDSSOLE, true);
                     if (regKeyDSSOLE == null)
@@ -270,6 +272,7 @@ namespace OptionManagement
                         return Return.retError;
                     }
                     regKeyDSSOLE.SetValue(cstrRegValOLEType, clsObj.uiOLE, RegistryValueKind.DWord); // 4byte value = "DWORD"
+                    regKeyDSSOLE.Close();
                 }
             }
             catch (Exception e)
@@ -557,7 +560,9 @@ namespace OptionManagement
                 // parent. For example, with "C:\\A" and "C:\\A\\B", the path "C:\\A\\B\\f" maps to
                 // the alias of "C:\\A\\B". Among folders of equal length, the first one seen is
                 // kept.
-                if (strDirPath.Contains(pair.Value.ToString()) &&
+                // The folder has to end at a separator or at the end of the path, so a sibling
+                // folder such as "C:\\A2" does not match "C:\\A".
+                if (Regex.IsMatch(strDirPath, Regex.Escape(pair.Value.ToString().TrimEnd('\\', '/')) + @"([\\/]|$)") &&
                     iMatch < pair.Value.ToString().Length)
                 {
                     iMatch = pair.Value.ToString().Length;
@@ -719,12 +724,11 @@ namespace OptionManagement
             string strUserType = (emUserType == UserType.Author) ? "A" : "T";
 
             StringBuilder strFileName = new StringBuilder();
-            // The name has the form NewProfile-<U|G><A|T>-<time>, with fields that are not
-            // zero-padded. For example, 2014-4-7 9:05:03 gives "2014479053", so different times
-            // can produce the same name, and two calls within one second collide. That case is
-            // rejected just below as an existing file.
+            // The name has the form NewProfile-<U|G><A|T>-<time>, with zero-padded fields. For
+            // example, 2014-4-7 9:05:03 gives "20140407090503". Two calls within one second
+            // collide, and that case is rejected just below as an existing file.
             strFileName.AppendFormat
-                ("NewProfile-{6}{7}-{0}{1}{2}{3}{4}{5}.xml",
+                ("NewProfile-{6}{7}-{0:0000}{1:00}{2:00}{3:00}{4:00}{5:00}.xml",
                     dtTime.Year,
                     dtTime.Month,
                     dtTime.Day,

@@ -389,7 +389,7 @@ namespace OptionManagement
             // arg chk
             if (clsDstOptMgr == null) { return false; }
             if (clsDstOptMgr.OdProfileData == null) { return false; }
-            if (clsSrcOptMgr == null && clsDstOptMgr.OdDefaultData == null) { return false; }
+            if (clsDstOptMgr.OdDefaultData == null) { return false; }
             if (clsSrcOptMgr != null) { if (clsSrcOptMgr.OdProfileData == null) { return false; } }
 
             // get user node top
@@ -457,7 +457,7 @@ namespace OptionManagement
             // arg chk
             if (clsDstOptMgr == null) { return false; }
             if (clsDstOptMgr.OdProfileData == null) { return false; }
-            if (clsSrcOptMgr == null && clsDstOptMgr.OdDefaultData == null) { return false; }
+            if (clsDstOptMgr.OdDefaultData == null) { return false; }
             if (clsSrcOptMgr != null) { if (clsSrcOptMgr.OdProfileData == null) { return false; } }
 
             // get user node top
@@ -482,8 +482,8 @@ namespace OptionManagement
             XmlNode xnBufParent = xnBufSpecific.ParentNode;
             xnBufParent.ReplaceChild(((XmlDocument)xnBuf).ImportNode(xnSrc, true), xnBufSpecific);
 
-            // OdDefaultData is dereferenced here even when a source manager was given. It must not
-            // be null.
+            // OdDefaultData is dereferenced here even when a source manager was given, so the
+            // argument check above requires it.
             CopyOtherSuccession(
                  UserManagementCategory.User
                 , (UserType)clsDstOptMgr.uiModelType
