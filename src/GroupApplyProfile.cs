@@ -81,11 +81,11 @@ namespace OptionManagement
         /// <summary>
         /// フォルダの設定
         /// </summary>
-        /// <param name="xnDst">適用先OptionManager</param>
-        /// <param name="xnSrc">取得元OptionManager</param>
+        /// <param name="clsDstOptMgr">適用先OptionManager</param>
+        /// <param name="clsSrcOptMgr">取得元OptionManager</param>
         /// <param name="tblGroupApply">適用対象ハッシュテーブル</param>
         /// <returns>成否</returns>
-        private static bool Folder(OptionManager xnDst, OptionManager xnSrc, Hashtable tblGroupApply)
+        private static bool Folder(OptionManager clsDstOptMgr, OptionManager clsSrcOptMgr, Hashtable tblGroupApply)
         {
             // ハッシュテーブルのキーをイテレータに格納
             ICollection iclKeys = tblGroupApply.Keys;
@@ -98,7 +98,7 @@ namespace OptionManagement
             }
 
             // フォルダプロパディの設定
-            if (FolderPropaty(xnDst, xnSrc, tblGroupApply) == false)
+            if (FolderPropaty(clsDstOptMgr, clsSrcOptMgr, tblGroupApply) == false)
             {
                 // Folder properties are applied before the folder layout, and a failure here skips
                 // the layout step.
@@ -106,7 +106,7 @@ namespace OptionManagement
             }
 
             // フォルダボタンの設定
-            if (FolderButton(xnDst, xnSrc, tblGroupApply) == false)
+            if (FolderButton(clsDstOptMgr, clsSrcOptMgr, tblGroupApply) == false)
             {
                 return false;
             }
@@ -116,11 +116,11 @@ namespace OptionManagement
         /// <summary>
         /// フォルダボタンの設定
         /// </summary>
-        /// <param name="xnDst">適用先OptionManager</param>
-        /// <param name="xnSrc">取得元OptionManager</param>
+        /// <param name="clsDstOptMgr">適用先OptionManager</param>
+        /// <param name="clsSrcOptMgr">取得元OptionManager</param>
         /// <param name="tblGroupApply">適用対象ハッシュテーブル</param>
         /// <returns>成否</returns>
-        private static bool FolderButton(OptionManager xnDst, OptionManager xnSrc, Hashtable tblGroupApply)
+        private static bool FolderButton(OptionManager clsDstOptMgr, OptionManager clsSrcOptMgr, Hashtable tblGroupApply)
         {
             // Mainフォルダの設定
             Hashtable tblFolder = ExtractionTable("Folder.Base", tblGroupApply);
@@ -129,26 +129,26 @@ namespace OptionManagement
             // true.
             if (0 < tblFolder.Count)
             {
-                CfgFdFolderDesign clsDTYPEFolder;
-                  xnSrc.GetCfgFdFolderDesign(out clsDTYPEFolder);
+                CfgFdFolderDesign clsSrcFolderDesign;
+                  clsSrcOptMgr.GetCfgFdFolderDesign(out clsSrcFolderDesign);
                   // A missing design on either side counts as a failure and stops the rest of
                   // Exec.
-                  if(null == clsDTYPEFolder)
+                  if(null == clsSrcFolderDesign)
                   {
                       return false;
                   }
-                 CfgFdFolderDesign clsDFOLFolder;
-                  xnDst.GetCfgFdFolderDesign(out clsDFOLFolder);
-                  if(null == clsDFOLFolder)
+                 CfgFdFolderDesign clsDstFolderDesign;
+                  clsDstOptMgr.GetCfgFdFolderDesign(out clsDstFolderDesign);
+                  if(null == clsDstFolderDesign)
                   {
                      return false;
                   }
                   // The keys in tblFolder have the "Folder.Base." prefix removed. For example,
                   // "Folder.Base.Color" arrives as "Color".
-                  clsDFOLFolder.ApplyMerge(clsDTYPEFolder, tblFolder);
+                  clsDstFolderDesign.ApplyMerge(clsSrcFolderDesign, tblFolder);
                   // The merged design has to be set back on the destination for the change to take
                   // effect.
-                  xnDst.SetCfgFdFolderDesign(clsDFOLFolder);
+                  clsDstOptMgr.SetCfgFdFolderDesign(clsDstFolderDesign);
               }
 
             return true;
@@ -156,15 +156,15 @@ namespace OptionManagement
         /// <summary>
         /// フォルダプロパティの設定
         /// </summary>
-        /// <param name="xnDst">適用先OptionManager</param>
-        /// <param name="xnSrc">取得元OptionManager</param>
+        /// <param name="clsDstOptMgr">適用先OptionManager</param>
+        /// <param name="clsSrcOptMgr">取得元OptionManager</param>
         /// <param name="tblGroupApply">適用対象ハッシュテーブル</param>
         /// <returns>成否</returns>
-        private static bool FolderPropaty(OptionManager xnDst, OptionManager xnSrc, Hashtable tblGroupApply)
+        private static bool FolderPropaty(OptionManager clsDstOptMgr, OptionManager clsSrcOptMgr, Hashtable tblGroupApply)
         {
             // 取得元OptionManagerからフォルダのリストを取得
             ArrayList arySrcFolders = null;
-            xnSrc.GetCfgFdFolderList(out arySrcFolders);
+            clsSrcOptMgr.GetCfgFdFolderList(out arySrcFolders);
             // A missing folder list on either side fails the whole apply before any folder is
             // touched.
             if (arySrcFolders == null)
@@ -174,14 +174,13 @@ namespace OptionManagement
 
             // 適用先OptionManagerからフォルダのリストを取得
             ArrayList arryDstFolders = null;
-            xnDst.GetCfgFdFolderList(out arryDstFolders);
+            clsDstOptMgr.GetCfgFdFolderList(out arryDstFolders);
             if (arryDstFolders == null)
             {
                 return false;
             }
 
             // フォルダ毎に繰り返す
-            string strFolder = string.Empty;
             // Every source folder is visited, whether or not the checklist names its type. Only
             // the ApplyCheck blocks decide which fields are copied.
             foreach (CfgFdFolder srcFolder in arySrcFolders)
@@ -208,112 +207,111 @@ namespace OptionManagement
                 if (fldDst == null)
                 {
                     // 新規フォルダ設定を追加
-                    xnDst.CreateCfgFdFolder(out fldDst);
+                    clsDstOptMgr.CreateCfgFdFolder(out fldDst);
                     fldDst.uiType = nType;
                     arryDstFolders.Add(fldDst);
                 }
 
                 // 個別の設定項目
-                Hashtable tblOrg = tblGroupApply;
                 // ApplyCheck only tests whether the key exists, so a checklist value such as false
                 // still counts as selected.
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Enabled.Enabled", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Enabled.Enabled", strType)))
                 {
                     fldDst.uiEnabled = srcFolder.uiEnabled;
                 }
 
                 // A ".Locked" key copies the value as well as its group string. Selecting only the
                 // lock therefore still carries the value across.
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Enabled.Locked", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Enabled.Locked", strType)))
                 {
                     fldDst.uiEnabled = srcFolder.uiEnabled;
                     fldDst.strEnabledGroup = srcFolder.strEnabledGroup;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Name.Name", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Name.Name", strType)))
                 {
                     fldDst.strName = srcFolder.strName;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Name.Locked", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Name.Locked", strType)))
                 {
                     fldDst.strName = srcFolder.strName;
                     fldDst.strNameGroup = srcFolder.strNameGroup;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Path.Path", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Path.Path", strType)))
                 {
                     fldDst.strPath = srcFolder.strPath;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Path.Locked", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Path.Locked", strType)))
                 {
                     fldDst.strPath = srcFolder.strPath;
                     fldDst.strPathGroup = srcFolder.strPathGroup;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Encryption.Enabled", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Encryption.Enabled", strType)))
                 {
                     fldDst.uiEncryption = srcFolder.uiEncryption;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Encryption.Locked", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Encryption.Locked", strType)))
                 {
                     fldDst.uiEncryption = srcFolder.uiEncryption;
                     fldDst.strEncryptionGroup = srcFolder.strEncryptionGroup;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Password.Password", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Password.Password", strType)))
                 {
                     fldDst.strPassword = srcFolder.strPassword;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Password.Locked", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Password.Locked", strType)))
                 {
                     fldDst.strPassword = srcFolder.strPassword;
                     fldDst.strPasswordGroup = srcFolder.strPasswordGroup;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Ownership.Enabled", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Ownership.Enabled", strType)))
                 {
                     fldDst.uiOwnership = srcFolder.uiOwnership;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Ownership.Locked", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Ownership.Locked", strType)))
                 {
                     fldDst.uiOwnership = srcFolder.uiOwnership;
                     fldDst.strOwnershipGroup = srcFolder.strOwnershipGroup;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.AutoDownload.Enabled", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.AutoDownload.Enabled", strType)))
                 {
                     fldDst.uiAutoDownload = srcFolder.uiAutoDownload;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.AutoDownload.Locked", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.AutoDownload.Locked", strType)))
                 {
                     fldDst.uiAutoDownload = srcFolder.uiAutoDownload;
                     fldDst.strAutoDownloadGroup = srcFolder.strAutoDownloadGroup;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.FormatConversion.Enabled", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.FormatConversion.Enabled", strType)))
                 {
                     fldDst.uiFormatConversion = srcFolder.uiFormatConversion;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.FormatConversion.Format", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.FormatConversion.Format", strType)))
                 {
                     fldDst.uiFormatConversionAudioFormat = srcFolder.uiFormatConversionAudioFormat;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.FormatConversion.OriginalDeletion", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.FormatConversion.OriginalDeletion", strType)))
                 {
                     fldDst.uiFormatConversionOriginalDeletion = srcFolder.uiFormatConversionOriginalDeletion;
                 }
 
                 // The lock for format conversion carries all three conversion values plus the
                 // group string.
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.FormatConversion.Locked", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.FormatConversion.Locked", strType)))
                 {
                     fldDst.uiFormatConversion = srcFolder.uiFormatConversion;
                     fldDst.uiFormatConversionAudioFormat = srcFolder.uiFormatConversionAudioFormat;
@@ -321,41 +319,41 @@ namespace OptionManagement
                     fldDst.strFormatConversionGroup = srcFolder.strFormatConversionGroup;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Backup.Enabled", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Backup.Enabled", strType)))
                 {
                     fldDst.uiBuckup = srcFolder.uiBuckup;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Backup.Locked", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Backup.Locked", strType)))
                 {
                     fldDst.uiBuckup = srcFolder.uiBuckup;
                     fldDst.strBuckupGroup = srcFolder.strBuckupGroup;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Cleaning.Enabled", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Cleaning.Enabled", strType)))
                 {
                     fldDst.uiCleaning = srcFolder.uiCleaning;
                 }
 
                 // This lock copies only the group string, not uiCleaning.
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Cleaning.Locked", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Cleaning.Locked", strType)))
                 {
                     fldDst.strCleaningGroup = srcFolder.strCleaningGroup;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Cleaning.Period", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Cleaning.Period", strType)))
                 {
                     fldDst.uiCleaningPeriod = srcFolder.uiCleaningPeriod;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Cleaning.Unit", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Cleaning.Unit", strType)))
                 {
                     fldDst.uiCleaningUnit = srcFolder.uiCleaningUnit;
                 }
 
                 // "Cleaning.Option" copies the whole cleaning block: the flag, group, period, unit
                 // and option.
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Cleaning.Option", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Cleaning.Option", strType)))
                 {
                     fldDst.uiCleaning = srcFolder.uiCleaning;
                     fldDst.strCleaningGroup = srcFolder.strCleaningGroup;
@@ -364,24 +362,24 @@ namespace OptionManagement
                     fldDst.uiCleaningOption = srcFolder.uiCleaningOption;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Purge.Enabled", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Purge.Enabled", strType)))
                 {
                     fldDst.uiPurge = srcFolder.uiPurge;
                 }
 
                 // This lock copies only the group string, not uiPurge.
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Purge.Locked", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Purge.Locked", strType)))
                 {
                     fldDst.strPurgeGroup = srcFolder.strPurgeGroup;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Purge.Period", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Purge.Period", strType)))
                 {
                     fldDst.uiPurgePeriod = srcFolder.uiPurgePeriod;
                 }
 
                 // "Purge.Unit" copies the whole purge block: the flag, group, period and unit.
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Purge.Unit", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Purge.Unit", strType)))
                 {
                     fldDst.uiPurge = srcFolder.uiPurge;
                     fldDst.strPurgeGroup = srcFolder.strPurgeGroup;
@@ -394,23 +392,23 @@ namespace OptionManagement
                     // This call is not guarded by ApplyCheck. The key and the whole checklist are
                     // passed to OptionMergeList.DocumentTypes, and its result always replaces the
                     // destination value.
-                    fldDst.strSupprotDocumentType = OptionMergeList.DocumentTypes(strKey, fldDst.strSupprotDocumentType, srcFolder.strSupprotDocumentType, tblOrg);
+                    fldDst.strSupprotDocumentType = OptionMergeList.DocumentTypes(strKey, fldDst.strSupprotDocumentType, srcFolder.strSupprotDocumentType, tblGroupApply);
                 }
 
                 // This runs after the merge above, so when the lock is selected the source list
                 // overwrites whatever the merge produced.
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.DocumentType.Locked", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.DocumentType.Locked", strType)))
                 {
                     fldDst.strSupprotDocumentType = srcFolder.strSupprotDocumentType;
                     fldDst.strSupprotDocumentTypeGroup = srcFolder.strSupprotDocumentTypeGroup;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Notification.Enabled", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Notification.Enabled", strType)))
                 {
                     fldDst.uiNotifiacation = srcFolder.uiNotifiacation;
                 }
 
-                if (ApplyCheck(tblOrg, string.Format("Folder.{0}.Notification.Locked", strType)))
+                if (ApplyCheck(tblGroupApply, string.Format("Folder.{0}.Notification.Locked", strType)))
                 {
                     fldDst.uiNotifiacation = srcFolder.uiNotifiacation;
                     fldDst.strNotifiacationGroup = srcFolder.strNotifiacationGroup;
@@ -419,7 +417,7 @@ namespace OptionManagement
 
             // The full destination list is written back in one call, including any folders created
             // above.
-            xnDst.SetCfgFdFolders(arryDstFolders);
+            clsDstOptMgr.SetCfgFdFolders(arryDstFolders);
             return true;
         }
         /// <summary>
@@ -434,14 +432,11 @@ namespace OptionManagement
             ArrayList aryDst = new ArrayList();
 
             // フォルダ毎に繰り返す
-            string strFolder = string.Empty;
             // The default list drives the result. Output order follows it, and a type present only
             // in the user list is dropped.
             foreach (CfgFdFolder aplFolder in aryDefaultFoldr)
             {
-                // フォルダタイプを文字列に変換
                 uint nType = aplFolder.uiType;
-                string strType = nType.ToString();
 
                 // ユーザーリストから同一フォルダを選択
                 CfgFdFolder grpFolder = null;
@@ -491,8 +486,7 @@ namespace OptionManagement
 		public static bool ApplyCheck(Hashtable tbl, string strKey)
 		{
 			// Only the presence of the key matters, and the stored value is never read.
-			bool bRetValue = tbl.ContainsKey(strKey);
-			return bRetValue;
+			return tbl.ContainsKey(strKey);
 		}
 		/// <summary>
 		/// 指定文字列で始まるキーを格納するリストを抽出
@@ -612,11 +606,11 @@ namespace OptionManagement
 		/// <summary>
 		/// ワークフローの設定
 		/// </summary>
-		/// <param name="xnDst">適用先OptionManager</param>
-		/// <param name="xnSrc">取得元OptionManager</param>
+		/// <param name="clsDstOptMgr">適用先OptionManager</param>
+		/// <param name="clsSrcOptMgr">取得元OptionManager</param>
 		/// <param name="tblGroupApply">適用対象ハッシュテーブル</param>
 		/// <returns>成否</returns>
-		private static bool Workflow(OptionManager xnDst, OptionManager xnSrc, Hashtable tblGroupApply)
+		private static bool Workflow(OptionManager clsDstOptMgr, OptionManager clsSrcOptMgr, Hashtable tblGroupApply)
 		{
             // Each key here has the form "WORKFLOW.<section>".
             string[] strWorkflowKeys = ExtractionKey("WORKFLOW", 2, tblGroupApply);
@@ -629,135 +623,135 @@ namespace OptionManagement
                 {
                     Hashtable tblWorkflowGeneral = ExtractionTable(strKey, tblGroupApply);
                     CfgWfGeneral clsCfgWfGeneral;
-                    xnDst.GetCfgWfGeneral(out clsCfgWfGeneral);
+                    clsDstOptMgr.GetCfgWfGeneral(out clsCfgWfGeneral);
                     CfgWfGeneral clsCfgWfGeneral2;
-                    xnSrc.GetCfgWfGeneral(out clsCfgWfGeneral2);
+                    clsSrcOptMgr.GetCfgWfGeneral(out clsCfgWfGeneral2);
                     // The destination object is merged in place from the source, limited to the
                     // keys under this section.
                     clsCfgWfGeneral.ApplyMerge(clsCfgWfGeneral2, tblWorkflowGeneral);
                     // The merged object must be set back for the destination profile to change.
-                    xnDst.SetCfgWfGeneral(clsCfgWfGeneral);
+                    clsDstOptMgr.SetCfgWfGeneral(clsCfgWfGeneral);
                 }
                 // ダウンロードの設定
                 else if (strKey == "WORKFLOW.Download")
                 {
                     Hashtable tblDownload = ExtractionTable(strKey, tblGroupApply);
                     CfgWfDownload clsCfgWfDownload;
-                    xnDst.GetCfgWfDownload(out clsCfgWfDownload);
+                    clsDstOptMgr.GetCfgWfDownload(out clsCfgWfDownload);
                     CfgWfDownload clsCfgWfDownload2;
-                    xnSrc.GetCfgWfDownload(out clsCfgWfDownload2);
+                    clsSrcOptMgr.GetCfgWfDownload(out clsCfgWfDownload2);
                     clsCfgWfDownload.ApplyMerge(clsCfgWfDownload2, tblDownload);
-                    xnDst.SetCfgWfDownload(clsCfgWfDownload);
+                    clsDstOptMgr.SetCfgWfDownload(clsCfgWfDownload);
                 }
                 // インポートの設定
                 else if (strKey == "WORKFLOW.Import")
                 {
                     Hashtable tblImport = ExtractionTable(strKey, tblGroupApply);
                     CfgWfImport clsCfgWfImport;
-                    xnDst.GetCfgWfImport(out clsCfgWfImport);
+                    clsDstOptMgr.GetCfgWfImport(out clsCfgWfImport);
                     CfgWfImport clsCfgWfImport2;
-                    xnSrc.GetCfgWfImport(out clsCfgWfImport2);
+                    clsSrcOptMgr.GetCfgWfImport(out clsCfgWfImport2);
                     clsCfgWfImport.ApplyMerge(clsCfgWfImport2, tblImport);
-                    xnDst.SetCfgWfImport(clsCfgWfImport);
+                    clsDstOptMgr.SetCfgWfImport(clsCfgWfImport);
                 }
                 // 自動仕分けの設定
                 else if (strKey == "WORKFLOW.AutoClassification")
                 {
                     Hashtable tblRouting = ExtractionTable(strKey, tblGroupApply);
                     CfgWfRouting clsCfgWfRouting;
-                    xnDst.GetCfgWfRouting(out clsCfgWfRouting);
+                    clsDstOptMgr.GetCfgWfRouting(out clsCfgWfRouting);
                     CfgWfRouting clsCfgWfRouting2;
-                    xnSrc.GetCfgWfRouting(out clsCfgWfRouting2);
+                    clsSrcOptMgr.GetCfgWfRouting(out clsCfgWfRouting2);
                     clsCfgWfRouting.ApplyMerge(clsCfgWfRouting2, tblRouting);
-                    xnDst.SetCfgWfRouting(clsCfgWfRouting);
+                    clsDstOptMgr.SetCfgWfRouting(clsCfgWfRouting);
                 }
                 // 作成/修正担当者の設定
                 else if (strKey == "WORKFLOW.Author")
                 {
                     Hashtable tblAuthor = ExtractionTable(strKey, tblGroupApply);
                     CfgWfAuthor clsCfgWfAuthor;
-                    xnDst.GetCfgWfAuthor(out clsCfgWfAuthor);
+                    clsDstOptMgr.GetCfgWfAuthor(out clsCfgWfAuthor);
                     CfgWfAuthor clsCfgWfAuthor2;
-                    xnSrc.GetCfgWfAuthor(out clsCfgWfAuthor2);
+                    clsSrcOptMgr.GetCfgWfAuthor(out clsCfgWfAuthor2);
                     clsCfgWfAuthor.ApplyMerge(clsCfgWfAuthor2, tblAuthor);
-                    xnDst.SetCfgWfAuthor(clsCfgWfAuthor);
+                    clsDstOptMgr.SetCfgWfAuthor(clsCfgWfAuthor);
                 }
                 // ワークタイプの設定
                 else if (strKey == "WORKFLOW.Worktype")
                 {
                     Hashtable tblWorktype = ExtractionTable(strKey, tblGroupApply);
                     CfgWfWorktype clsCfgWfWorktype;
-                    xnDst.GetCfgWfWorktype(out clsCfgWfWorktype);
+                    clsDstOptMgr.GetCfgWfWorktype(out clsCfgWfWorktype);
                     CfgWfWorktype clsCfgWfWorktype2;
-                    xnSrc.GetCfgWfWorktype(out clsCfgWfWorktype2);
+                    clsSrcOptMgr.GetCfgWfWorktype(out clsCfgWfWorktype2);
                     clsCfgWfWorktype.ApplyMerge(clsCfgWfWorktype2, tblWorktype);
-                    xnDst.SetCfgWfWorktype(clsCfgWfWorktype);
+                    clsDstOptMgr.SetCfgWfWorktype(clsCfgWfWorktype);
                 }
                 // 直接録音の設定
                 else if (strKey == "WORKFLOW.DirectRecording")
                 {
                     Hashtable tblDirectRecording = ExtractionTable(strKey, tblGroupApply);
                     CfgWfDirectRecording clsCfgWfDirectRecording;
-                    xnDst.GetCfgWfDirectRecording(out clsCfgWfDirectRecording);
+                    clsDstOptMgr.GetCfgWfDirectRecording(out clsCfgWfDirectRecording);
                     CfgWfDirectRecording clsCfgWfDirectRecording2;
-                    xnSrc.GetCfgWfDirectRecording(out clsCfgWfDirectRecording2);
+                    clsSrcOptMgr.GetCfgWfDirectRecording(out clsCfgWfDirectRecording2);
                     clsCfgWfDirectRecording.ApplyMerge(clsCfgWfDirectRecording2, tblDirectRecording);
-                    xnDst.SetCfgWfDirectRecording(clsCfgWfDirectRecording);
+                    clsDstOptMgr.SetCfgWfDirectRecording(clsCfgWfDirectRecording);
                 }
                 // 音声認識の設定
                 else if (strKey == "WORKFLOW.VoiceRecognition")
                 {
                     Hashtable tblVoiceRecognition = ExtractionTable(strKey, tblGroupApply);
                     CfgWfVoiceRecognition clsCfgWfVoiceRecognition;
-                    xnDst.GetCfgWfVoiceRecognition(out clsCfgWfVoiceRecognition);
+                    clsDstOptMgr.GetCfgWfVoiceRecognition(out clsCfgWfVoiceRecognition);
                     CfgWfVoiceRecognition clsCfgWfVoiceRecognition2;
-                    xnSrc.GetCfgWfVoiceRecognition(out clsCfgWfVoiceRecognition2);
+                    clsSrcOptMgr.GetCfgWfVoiceRecognition(out clsCfgWfVoiceRecognition2);
                     clsCfgWfVoiceRecognition.ApplyMerge(clsCfgWfVoiceRecognition2, tblVoiceRecognition);
-                    xnDst.SetCfgWfVoiceRecognition(clsCfgWfVoiceRecognition);
+                    clsDstOptMgr.SetCfgWfVoiceRecognition(clsCfgWfVoiceRecognition);
                 }
                 // レシーブの設定
                 else if (strKey == "WORKFLOW.Receive")
                 {
                     Hashtable tblReceive = ExtractionTable(strKey, tblGroupApply);
                     CfgWfReceive clsCfgWfReceive;
-                    xnDst.GetCfgWfReceive(out clsCfgWfReceive);
+                    clsDstOptMgr.GetCfgWfReceive(out clsCfgWfReceive);
                     CfgWfReceive clsCfgWfReceive2;
-                    xnSrc.GetCfgWfReceive(out clsCfgWfReceive2);
+                    clsSrcOptMgr.GetCfgWfReceive(out clsCfgWfReceive2);
                     clsCfgWfReceive.ApplyMerge(clsCfgWfReceive2, tblReceive);
-                    xnDst.SetCfgWfReceive(clsCfgWfReceive);
+                    clsDstOptMgr.SetCfgWfReceive(clsCfgWfReceive);
                 }
                 // ファイライズの設定
                 else if (strKey == "WORKFLOW.AutoCollection")
                 {
                     Hashtable tblAutoCollection = ExtractionTable(strKey, tblGroupApply);
                     CfgWfAutoCollection clsCfgWfAutoCollection;
-                    xnDst.GetCfgWfAutoCollection(out clsCfgWfAutoCollection);
+                    clsDstOptMgr.GetCfgWfAutoCollection(out clsCfgWfAutoCollection);
                     CfgWfAutoCollection clsCfgWfAutoCollection2;
-                    xnSrc.GetCfgWfAutoCollection(out clsCfgWfAutoCollection2);
+                    clsSrcOptMgr.GetCfgWfAutoCollection(out clsCfgWfAutoCollection2);
                     clsCfgWfAutoCollection.ApplyMerge(clsCfgWfAutoCollection2, tblAutoCollection);
-                    xnDst.SetCfgWfAutoCollection(clsCfgWfAutoCollection);
+                    clsDstOptMgr.SetCfgWfAutoCollection(clsCfgWfAutoCollection);
                 }
                 // ログの設定
                 else if (strKey == "WORKFLOW.Logging")
                 {
                     Hashtable tblLogging = ExtractionTable(strKey, tblGroupApply);
                     CfgWfLogging clsCfgWfLogging;
-                    xnDst.GetCfgWfLogging(out clsCfgWfLogging);
+                    clsDstOptMgr.GetCfgWfLogging(out clsCfgWfLogging);
                     CfgWfLogging clsCfgWfLogging2;
-                    xnSrc.GetCfgWfLogging(out clsCfgWfLogging2);
+                    clsSrcOptMgr.GetCfgWfLogging(out clsCfgWfLogging2);
                     clsCfgWfLogging.ApplyMerge(clsCfgWfLogging2, tblLogging);
-                    xnDst.SetCfgWfLogging(clsCfgWfLogging);
+                    clsDstOptMgr.SetCfgWfLogging(clsCfgWfLogging);
                 }
                 // 通知の設定
                 else if (strKey == "WORKFLOW.Notification")
                 {
                     Hashtable tblNotification = ExtractionTable(strKey, tblGroupApply);
                     CfgWfNotification clsCfgWfNotification;
-                    xnDst.GetCfgWfNotification(out clsCfgWfNotification);
+                    clsDstOptMgr.GetCfgWfNotification(out clsCfgWfNotification);
                     CfgWfNotification clsCfgWfNotification2;
-                    xnSrc.GetCfgWfNotification(out clsCfgWfNotification2);
+                    clsSrcOptMgr.GetCfgWfNotification(out clsCfgWfNotification2);
                     clsCfgWfNotification.ApplyMerge(clsCfgWfNotification2, tblNotification);
-                    xnDst.SetCfgWfNotification(clsCfgWfNotification);
+                    clsDstOptMgr.SetCfgWfNotification(clsCfgWfNotification);
                 }
 
 				// トランスクリプションの設定
@@ -765,11 +759,11 @@ namespace OptionManagement
 				{
 					Hashtable tblTransctiption = ExtractionTable(strKey, tblGroupApply);
 					CfgWfTransctiption clsCfgWfTransctiption;
-					xnDst.GetCfgWfTransctiption(out clsCfgWfTransctiption);
+					clsDstOptMgr.GetCfgWfTransctiption(out clsCfgWfTransctiption);
 					CfgWfTransctiption clsCfgWfTransctiption2;
-					xnSrc.GetCfgWfTransctiption(out clsCfgWfTransctiption2);
+					clsSrcOptMgr.GetCfgWfTransctiption(out clsCfgWfTransctiption2);
 					clsCfgWfTransctiption.ApplyMerge(clsCfgWfTransctiption2, tblTransctiption);
-					xnDst.SetCfgWfTransctiption(clsCfgWfTransctiption);
+					clsDstOptMgr.SetCfgWfTransctiption(clsCfgWfTransctiption);
 				}
 
             }
@@ -782,11 +776,11 @@ namespace OptionManagement
 		/// <summary>
 		/// メール・FTPの設定
 		/// </summary>
-		/// <param name="xnDst">適用先OptionManager</param>
-		/// <param name="xnSrc">取得元OptionManager</param>
+		/// <param name="clsDstOptMgr">適用先OptionManager</param>
+		/// <param name="clsSrcOptMgr">取得元OptionManager</param>
 		/// <param name="tblGroupApply">適用対象ハッシュテーブル</param>
 		/// <returns>成否</returns>
-		private static bool EmailFTP(OptionManager xnDst, OptionManager xnSrc, Hashtable tblGroupApply)
+		private static bool EmailFTP(OptionManager clsDstOptMgr, OptionManager clsSrcOptMgr, Hashtable tblGroupApply)
 		{
 			// Each key here has the form "EmailFTP.<section>". Names not listed below are ignored.
 			string[] strEmailFTPKeys = ExtractionKey("EmailFTP", 2, tblGroupApply);
@@ -799,33 +793,33 @@ namespace OptionManagement
 				{
 					Hashtable tblEmail = ExtractionTable(strKey, tblGroupApply);
 					CfgMfEmail clsCfgMfEmail;
-					xnDst.GetCfgMfEmail(out clsCfgMfEmail);
+					clsDstOptMgr.GetCfgMfEmail(out clsCfgMfEmail);
 					CfgMfEmail clsCfgMfEmail2;
-					xnSrc.GetCfgMfEmail(out clsCfgMfEmail2);
+					clsSrcOptMgr.GetCfgMfEmail(out clsCfgMfEmail2);
 					clsCfgMfEmail.ApplyMerge(clsCfgMfEmail2, tblEmail);
-					xnDst.SetCfgMfEmail(clsCfgMfEmail);
+					clsDstOptMgr.SetCfgMfEmail(clsCfgMfEmail);
 				}
 				// 送信/受信の設定
 				else if (strKey == "EmailFTP.SendReceive")
 				{
 					Hashtable tblSendReceive = ExtractionTable(strKey, tblGroupApply);
 					CfgMfSendReceive clsCfgMfSendReceive;
-					xnDst.GetCfgMfSendReceive(out clsCfgMfSendReceive);
+					clsDstOptMgr.GetCfgMfSendReceive(out clsCfgMfSendReceive);
 					CfgMfSendReceive clsCfgMfSendReceive2;
-					xnSrc.GetCfgMfSendReceive(out clsCfgMfSendReceive2);
+					clsSrcOptMgr.GetCfgMfSendReceive(out clsCfgMfSendReceive2);
 					clsCfgMfSendReceive.ApplyMerge(clsCfgMfSendReceive2, tblSendReceive);
-					xnDst.SetCfgMfSendReceive(clsCfgMfSendReceive);
+					clsDstOptMgr.SetCfgMfSendReceive(clsCfgMfSendReceive);
 				}
 				// プロキシの設定
 				else if (strKey == "EmailFTP.Proxy")
 				{
 					Hashtable tblProxy = ExtractionTable(strKey, tblGroupApply);
 					CfgMfProxy clsCfgMfProxy;
-					xnDst.GetCfgMfProxy(out clsCfgMfProxy);
+					clsDstOptMgr.GetCfgMfProxy(out clsCfgMfProxy);
 					CfgMfProxy clsCfgMfProxy2;
-					xnSrc.GetCfgMfProxy(out clsCfgMfProxy2);
+					clsSrcOptMgr.GetCfgMfProxy(out clsCfgMfProxy2);
 					clsCfgMfProxy.ApplyMerge(clsCfgMfProxy2, tblProxy);
-					xnDst.SetCfgMfProxy(clsCfgMfProxy);
+					clsDstOptMgr.SetCfgMfProxy(clsCfgMfProxy);
 				}
 			}
 			return true;
@@ -836,11 +830,11 @@ namespace OptionManagement
 		/// <summary>
 		/// 機材の設定
 		/// </summary>
-		/// <param name="xnDst">適用先OptionManager</param>
-		/// <param name="xnSrc">取得元OptionManager</param>
+		/// <param name="clsDstOptMgr">適用先OptionManager</param>
+		/// <param name="clsSrcOptMgr">取得元OptionManager</param>
 		/// <param name="tblGroupApply">適用対象ハッシュテーブル</param>
 		/// <returns>成否</returns>
-		private static bool Device(OptionManager xnDst, OptionManager xnSrc, Hashtable tblGroupApply)
+		private static bool Device(OptionManager clsDstOptMgr, OptionManager clsSrcOptMgr, Hashtable tblGroupApply)
 		{
 			// These keys have the form "DEVICE.<model>", and the model name selects the device on
 			// both managers.
@@ -849,13 +843,11 @@ namespace OptionManagement
 			// 機材のキーからインスタンスを作成
 			foreach (string strKey in strDeviceKeys)
 			{
-				CfgDvDevice cfgSrcDevice = GetCfgDvDevice(xnSrc, strKey);
-				CfgDvDevice cfgDstDevice = GetCfgDvDevice(xnDst, strKey);
+				CfgDvDevice cfgSrcDevice = GetCfgDvDevice(clsSrcOptMgr, strKey);
+				CfgDvDevice cfgDstDevice = GetCfgDvDevice(clsDstOptMgr, strKey);
 
-				// The names are crossed. hstDstlist holds the source elements, and hstCstlist
-				// holds the destination elements.
-				Hashtable hstDstlist = cfgSrcDevice.hstElementList;
-				Hashtable hstCstlist = cfgDstDevice.hstElementList;
+				Hashtable hstSrcList = cfgSrcDevice.hstElementList;
+				Hashtable hstDstList = cfgDstDevice.hstElementList;
 
 				// Second-level keys such as "DEVICE.<model>.<element>" choose which elements of
 				// this device are merged.
@@ -865,20 +857,20 @@ namespace OptionManagement
 					string strType = GetElementType(strElementKey);
 					// Elements are looked up by the element segment of the key in each device's
 					// table.
-					CfgElementBase cfgSrcBase = (CfgElementBase) hstDstlist[strType];
-					CfgElementBase cfgDstBase = (CfgElementBase) hstCstlist[strType];
+					CfgElementBase cfgSrcBase = (CfgElementBase) hstSrcList[strType];
+					CfgElementBase cfgDstBase = (CfgElementBase) hstDstList[strType];
 
 					Hashtable tblElement = ExtractionTable(strElementKey, tblGroupApply);
 					cfgDstBase.ApplyMerge(cfgSrcBase, tblElement);
 
 					// The merged element is stored back under the same name before the table is
 					// reassigned.
-					hstCstlist[strType] = cfgDstBase;
+					hstDstList[strType] = cfgDstBase;
 				}
-				cfgDstDevice.hstElementList = hstCstlist;
+				cfgDstDevice.hstElementList = hstDstList;
 				// The device is written back once, after all its selected elements have been
 				// merged.
-				xnDst.SetCfgDvDevice(cfgDstDevice);
+				clsDstOptMgr.SetCfgDvDevice(cfgDstDevice);
 			}
 			return true;
 		}
@@ -888,11 +880,11 @@ namespace OptionManagement
 		/// <summary>
 		/// アップデートの設定
 		/// </summary>
-		/// <param name="xnDst">適用先OptionManager</param>
-		/// <param name="xnSrc">取得元OptionManager</param>
+		/// <param name="clsDstOptMgr">適用先OptionManager</param>
+		/// <param name="clsSrcOptMgr">取得元OptionManager</param>
 		/// <param name="tblGroupApply">適用対象ハッシュテーブル</param>
 		/// <returns>成否</returns>
-		private static bool Update(OptionManager xnDst, OptionManager xnSrc, Hashtable tblGroupApply)
+		private static bool Update(OptionManager clsDstOptMgr, OptionManager clsSrcOptMgr, Hashtable tblGroupApply)
 		{
 			// Each key here has the form "UPDATE.<section>".
 			string[] strUpdateKeys = ExtractionKey("UPDATE", 2, tblGroupApply);
@@ -905,33 +897,33 @@ namespace OptionManagement
 				{
 					Hashtable tblDictation = ExtractionTable(strKey, tblGroupApply);
 					CfgUdDictationModule cfgAuModule;
-					xnDst.GetCfgUdDictationModule(out cfgAuModule);
+					clsDstOptMgr.GetCfgUdDictationModule(out cfgAuModule);
 					CfgUdDictationModule cfgAuModule2;
-					xnSrc.GetCfgUdDictationModule(out cfgAuModule2);
+					clsSrcOptMgr.GetCfgUdDictationModule(out cfgAuModule2);
 					cfgAuModule.ApplyMerge(cfgAuModule2, tblDictation);
-					xnDst.SetCfgUdDictationModule(cfgAuModule);
+					clsDstOptMgr.SetCfgUdDictationModule(cfgAuModule);
 				}
 				// トランスクリプションモジュールの設定
 				if (strKey == "UPDATE.TranscriptionModule")
 				{
 					Hashtable tblTranscription = ExtractionTable(strKey, tblGroupApply);
 					CfgUdTranscriptionModule cfgAuModule;
-					xnDst.GetCfgUdTranscriptionModule(out cfgAuModule);
+					clsDstOptMgr.GetCfgUdTranscriptionModule(out cfgAuModule);
 					CfgUdTranscriptionModule cfgAuModule2;
-					xnSrc.GetCfgUdTranscriptionModule(out cfgAuModule2);
+					clsSrcOptMgr.GetCfgUdTranscriptionModule(out cfgAuModule2);
 					cfgAuModule.ApplyMerge(cfgAuModule2, tblTranscription);
-					xnDst.SetCfgUdTranscriptionModule(cfgAuModule);
+					clsDstOptMgr.SetCfgUdTranscriptionModule(cfgAuModule);
 				}
 				// デバイスファームウェアのアップデートの設定
 				if (strKey == "UPDATE.DeviceFirmware")
 				{
 					Hashtable tblFirmware = ExtractionTable(strKey, tblGroupApply);
 					CfgUdDeviceFirmware cfgFwModule;
-					xnDst.GetCfgUdDeviceFirmware(out cfgFwModule);
+					clsDstOptMgr.GetCfgUdDeviceFirmware(out cfgFwModule);
 					CfgUdDeviceFirmware cfgFwModule2;
-					xnSrc.GetCfgUdDeviceFirmware(out cfgFwModule2);
+					clsSrcOptMgr.GetCfgUdDeviceFirmware(out cfgFwModule2);
 					cfgFwModule.ApplyMerge(cfgFwModule2, tblFirmware);
-					xnDst.SetCfgUdDeviceFirmware(cfgFwModule);
+					clsDstOptMgr.SetCfgUdDeviceFirmware(cfgFwModule);
 				}
 			}
 			return true;
@@ -942,11 +934,11 @@ namespace OptionManagement
 		/// <summary>
 		/// 管理の設定
 		/// </summary>
-		/// <param name="xnDst">適用先OptionManager</param>
-		/// <param name="xnSrc">取得元OptionManager</param>
+		/// <param name="clsDstOptMgr">適用先OptionManager</param>
+		/// <param name="clsSrcOptMgr">取得元OptionManager</param>
 		/// <param name="tblGroupApply">適用対象ハッシュテーブル</param>
 		/// <returns>成否</returns>
-		private static bool Management(OptionManager xnDst, OptionManager xnSrc, Hashtable tblGroupApply)
+		private static bool Management(OptionManager clsDstOptMgr, OptionManager clsSrcOptMgr, Hashtable tblGroupApply)
 		{
 			// Each key here has the form "MANAGEMENT.<section>". Names not listed below are
 			// ignored.
@@ -960,55 +952,55 @@ namespace OptionManagement
 				{
 					Hashtable tblPermission = ExtractionTable(strKey, tblGroupApply);
 					CfgMnPermission clsCfgMnPermission;
-					xnDst.GetCfgMnPermission(out clsCfgMnPermission);
+					clsDstOptMgr.GetCfgMnPermission(out clsCfgMnPermission);
 					CfgMnPermission clsCfgMnPermission2;
-					xnSrc.GetCfgMnPermission(out clsCfgMnPermission2);
+					clsSrcOptMgr.GetCfgMnPermission(out clsCfgMnPermission2);
 					clsCfgMnPermission.ApplyMerge(clsCfgMnPermission2, tblPermission);
-					xnDst.SetCfgMnPermission(clsCfgMnPermission);
+					clsDstOptMgr.SetCfgMnPermission(clsCfgMnPermission);
 				}
 				// ログの設定
 				else if (strKey == "MANAGEMENT.Logging")
 				{
 					Hashtable tblLogging = ExtractionTable(strKey, tblGroupApply);
 					CfgMnLogging clsCfgMnLogging;
-					xnDst.GetCfgMnLogging(out clsCfgMnLogging);
+					clsDstOptMgr.GetCfgMnLogging(out clsCfgMnLogging);
 					CfgMnLogging clsCfgMnLogging2;
-					xnSrc.GetCfgMnLogging(out clsCfgMnLogging2);
+					clsSrcOptMgr.GetCfgMnLogging(out clsCfgMnLogging2);
 					clsCfgMnLogging.ApplyMerge(clsCfgMnLogging2, tblLogging);
-					xnDst.SetCfgMnLogging(clsCfgMnLogging);
+					clsDstOptMgr.SetCfgMnLogging(clsCfgMnLogging);
 				}
 				// ソフトウェアのアップデートの設定
 				else if (strKey == "MANAGEMENT.SoftwareUpdate")
 				{
 					Hashtable tblSoftware = ExtractionTable(strKey, tblGroupApply);
 					CfgMnSoftwareUpdate clsCfgMnSoftwareUpdate;
-					xnDst.GetCfgMnSoftwareUpdate(out clsCfgMnSoftwareUpdate);
+					clsDstOptMgr.GetCfgMnSoftwareUpdate(out clsCfgMnSoftwareUpdate);
 					CfgMnSoftwareUpdate clsCfgMnSoftwareUpdate2;
-					xnSrc.GetCfgMnSoftwareUpdate(out clsCfgMnSoftwareUpdate2);
+					clsSrcOptMgr.GetCfgMnSoftwareUpdate(out clsCfgMnSoftwareUpdate2);
 					clsCfgMnSoftwareUpdate.ApplyMerge(clsCfgMnSoftwareUpdate2, tblSoftware);
-					xnDst.SetCfgMnSoftwareUpdate(clsCfgMnSoftwareUpdate);
+					clsDstOptMgr.SetCfgMnSoftwareUpdate(clsCfgMnSoftwareUpdate);
 				}
 				// ファームウェアの設定
 				else if (strKey == "MANAGEMENT.FirmwareUpdate")
 				{
 					Hashtable tblFirmware = ExtractionTable(strKey, tblGroupApply);
 					CfgMnFirmwareUpdate clsCfgMnFirmwareUpdate;
-					xnDst.GetCfgMnFirmwareUpdate(out clsCfgMnFirmwareUpdate);
+					clsDstOptMgr.GetCfgMnFirmwareUpdate(out clsCfgMnFirmwareUpdate);
 					CfgMnFirmwareUpdate clsCfgMnFirmwareUpdate2;
-					xnSrc.GetCfgMnFirmwareUpdate(out clsCfgMnFirmwareUpdate2);
+					clsSrcOptMgr.GetCfgMnFirmwareUpdate(out clsCfgMnFirmwareUpdate2);
 					clsCfgMnFirmwareUpdate.ApplyMerge(clsCfgMnFirmwareUpdate2, tblFirmware);
-					xnDst.SetCfgMnFirmwareUpdate(clsCfgMnFirmwareUpdate);
+					clsDstOptMgr.SetCfgMnFirmwareUpdate(clsCfgMnFirmwareUpdate);
 				}
 				// デバイスの検出の設定
 				else if (strKey == "MANAGEMENT.DeviceDetector")
 				{
 					Hashtable tblDeviceDetector = ExtractionTable(strKey, tblGroupApply);
 					CfgMnDeviceDetector clsCfgMnDeviceDetector;
-					xnDst.GetCfgMnDeviceDetector(out clsCfgMnDeviceDetector);
+					clsDstOptMgr.GetCfgMnDeviceDetector(out clsCfgMnDeviceDetector);
 					CfgMnDeviceDetector clsCfgMnDeviceDetector2;
-					xnSrc.GetCfgMnDeviceDetector(out clsCfgMnDeviceDetector2);
+					clsSrcOptMgr.GetCfgMnDeviceDetector(out clsCfgMnDeviceDetector2);
 					clsCfgMnDeviceDetector.ApplyMerge(clsCfgMnDeviceDetector2, tblDeviceDetector);
-					xnDst.SetCfgMnDeviceDetector(clsCfgMnDeviceDetector);
+					clsDstOptMgr.SetCfgMnDeviceDetector(clsCfgMnDeviceDetector);
 				}
 			}
 			return true;
@@ -1023,8 +1015,7 @@ namespace OptionManagement
 		private static bool IsGroup(string str)
 		{
 			// The result is true for any non-empty string and false for null or empty.
-			bool bRetValue = !string.IsNullOrEmpty(str);
-			return bRetValue;
+			return !string.IsNullOrEmpty(str);
 		}
     }
 }
