@@ -163,16 +163,16 @@ namespace OptionManagement
         /// <returns>成否</returns>
         private bool UpdatePreferenceFile()
         {
-            iDssLog_.Debug( cstrClassNameOptionManager, cstrMethodNameUpdatePrefernceFile, cstrInfoMethodStart );
+            iDssLog_.Debug( cstrClassNameOptionManager, cstrMethodNameUpdatePreferenceFile, cstrInfoMethodStart );
             if( odAppliData == null )
             {
-                iDssLog_.Error( cstrClassNameOptionManager, cstrMethodNameUpdatePrefernceFile, cstrErrorNullodProfileData );
+                iDssLog_.Error( cstrClassNameOptionManager, cstrMethodNameUpdatePreferenceFile, cstrErrorNullodProfileData );
                 return false;
             }
 
             if( odDefaultAppliData == null )
             {
-                iDssLog_.Error( cstrClassNameOptionManager, cstrMethodNameUpdatePrefernceFile, cstrErrorNullodProfileData );
+                iDssLog_.Error( cstrClassNameOptionManager, cstrMethodNameUpdatePreferenceFile, cstrErrorNullodProfileData );
                 return false;
             }
 
@@ -180,7 +180,7 @@ namespace OptionManagement
             string strVersion = string.Empty;
             if( GetPreferenceVersion( out strVersion ) != Return.retSuccess )
             {
-                iDssLog_.Error( cstrClassNameOptionManager, cstrMethodNameUpdatePrefernceFile, cstrErrorNullxNode );
+                iDssLog_.Error( cstrClassNameOptionManager, cstrMethodNameUpdatePreferenceFile, cstrErrorNullxNode );
                 return false;
             }
 
@@ -220,12 +220,12 @@ namespace OptionManagement
                 // 書き込み
                 if( !( optx.FileSave( odAppliData.XML ) ) )
                 {
-                    iDssLog_.Error( cstrClassNameOptionManager, cstrMethodNameUpdatePrefernceFile, cstrErrorFailedFileSave );
+                    iDssLog_.Error( cstrClassNameOptionManager, cstrMethodNameUpdatePreferenceFile, cstrErrorFailedFileSave );
                     return false;
                 }
             }
 
-            iDssLog_.Debug( cstrClassNameOptionManager, cstrMethodNameUpdatePrefernceFile, cstrInfoMethodEnd );
+            iDssLog_.Debug( cstrClassNameOptionManager, cstrMethodNameUpdatePreferenceFile, cstrInfoMethodEnd );
             return true;
         }
 
@@ -546,8 +546,8 @@ namespace OptionManagement
                 else
                 {
                     // 取得したリポジトリパスの上のディレクトリの存在確認を行う
-                    string test = Directory.GetParent( strRepoProfileName ).FullName;
-                    if( !Directory.Exists( test ) )
+                    string strParentDir = Directory.GetParent( strRepoProfileName ).FullName;
+                    if( !Directory.Exists( strParentDir ) )
                     {
                         repositorySuccess = false;
                     }
@@ -767,16 +767,16 @@ namespace OptionManagement
             }
 
             // メインファイル読込失敗→ファイル退避
-            string strFaildFile = optxConfig.strFilePath + optxConfig.strErrorExtension2;
+            string strFailedFile = optxConfig.strFilePath + optxConfig.strErrorExtension2;
             // The unreadable main file is kept as a copy before the backup or default overwrites
             // it. Its path is what gets reported to the user.
-            MyFileCopy( optxConfig.strFilePath, strFaildFile, false );
+            MyFileCopy( optxConfig.strFilePath, strFailedFile, false );
 
             //読込失敗、バックアップファイル読込
             string strBackup = optxConfig.strFilePath + optxConfig.strBackupExtension;
             if( MyFileCopy( strBackup, optxConfig.strFilePath, false ) && optxConfig.FileLoad( ref xdocConfig ) )
             {
-                SetUserProfileStatus( OpenProfileStatusCode.LOAD_BACKUPFILE, strFaildFile );
+                SetUserProfileStatus( OpenProfileStatusCode.LOAD_BACKUPFILE, strFailedFile );
                 iDssLog_.Error( cstrClassNameOptionManager, cstrMethodNameApplyConfigFile, cstrErrorFailedFileLoadUseBackup );
                 return true;
             }
@@ -785,7 +785,7 @@ namespace OptionManagement
             if( MyFileCopy( GetDefaultConfigFilePath(), optxConfig.strFilePath, false ) && optxConfig.FileLoad( ref xdocConfig ) )
             {
                 _emUseConfigFile = UseConfigFile.Default;
-                SetUserProfileStatus( OpenProfileStatusCode.LOAD_DEFAULTFILE, strFaildFile );
+                SetUserProfileStatus( OpenProfileStatusCode.LOAD_DEFAULTFILE, strFailedFile );
                 iDssLog_.Error( cstrClassNameOptionManager, cstrMethodNameApplyConfigFile, cstrErrorFailedFileLoadUseDefault );
                 return true;
             }
@@ -876,14 +876,14 @@ namespace OptionManagement
             }
 
             // メインファイル読込失敗→ファイル退避
-            string strFaildFile = optxPrefer.strFilePath + optxPrefer.strErrorExtension2;
-            MyFileCopy( optxPrefer.strFilePath, strFaildFile, false );
+            string strFailedFile = optxPrefer.strFilePath + optxPrefer.strErrorExtension2;
+            MyFileCopy( optxPrefer.strFilePath, strFailedFile, false );
 
             // 読込失敗、バックアップファイル読込
             string strBackup = optxPrefer.strFilePath + optxPrefer.strBackupExtension;
             if( MyFileCopy( strBackup, optxPrefer.strFilePath, false ) && optxPrefer.FileLoad( ref xdocPrefer ) )
             {
-                SetUserPreferenceStatus( OpenProfileStatusCode.LOAD_BACKUPFILE, strFaildFile );
+                SetUserPreferenceStatus( OpenProfileStatusCode.LOAD_BACKUPFILE, strFailedFile );
                 iDssLog_.Error( cstrClassNameOptionManager, cstrMethodNameApplyPreferenceFile, cstrErrorFailedFileLoadUseBackup );
                 return true;
             }
@@ -891,7 +891,7 @@ namespace OptionManagement
             // バックアップファイル読込も失敗、デフォルト読込
             if( MyFileCopy( GetDefaultPreferenceFilePath(), optxPrefer.strFilePath, false ) && optxPrefer.FileLoad( ref xdocPrefer ) )
             {
-                SetUserPreferenceStatus( OpenProfileStatusCode.LOAD_DEFAULTFILE, strFaildFile );
+                SetUserPreferenceStatus( OpenProfileStatusCode.LOAD_DEFAULTFILE, strFailedFile );
                 iDssLog_.Error( cstrClassNameOptionManager, cstrMethodNameApplyPreferenceFile, cstrErrorFailedFileLoadUseDefault );
                 return true;
             }

@@ -149,10 +149,10 @@ namespace OptionManagement
             }
             int capacity = 64;
             uint resultFlags = 0;
-            uint connFlags = 8u;
+            uint connFlags = 8;
             StringBuilder sb = new StringBuilder(capacity);
             NETRESOURCE netResource = new NETRESOURCE();
-            netResource.dwType = 1u;
+            netResource.dwType = 1;
             netResource.lpLocalName = null;
             netResource.lpRemoteName = remotePath;
             // A trailing '\\' is removed from the remote name passed in NETRESOURCE. For example,
@@ -409,7 +409,7 @@ namespace OptionManagement
         /// <summary>
         /// レポジトリのパスをレジストリから読み、configファイルの有無をチェックする.
         /// </summary>
-        private bool GetRepositoryConfigFilePath(string @strTargetName, out string strRepositoryConfigPath)
+        private bool GetRepositoryConfigFilePath(string strTargetName, out string strRepositoryConfigPath)
         {
             iDssLog_.Debug(cstrClassNameOptionManager, cstrMethodNameGetRepositoryConfigFilePath, cstrInfoMethodStart);
 
@@ -473,10 +473,10 @@ namespace OptionManagement
                     xml.Load(sb.ToString());
 
                     // リダイレクトファイル内の新レポジトリのパス
-                    string rd = xml.SelectSingleNode(cstrNewRepositoryXPath).InnerText;
+                    string strNewRepository = xml.SelectSingleNode(cstrNewRepositoryXPath).InnerText;
 
                     // 空の場合、レジストリを変更しない
-                    if (string.IsNullOrEmpty(rd))
+                    if (string.IsNullOrEmpty(strNewRepository))
                     {
                         iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameGetRepositoryConfigFilePath, cstrErrorInvalidstrNewRepositoryPath);
                         return false;
@@ -487,18 +487,18 @@ namespace OptionManagement
                     {
                         // The new repository path replaces the registry value before the
                         // recursion, so the recursive call reads it.
-                        delegateKey.SetValue(cstrRegValPath, rd);
+                        delegateKey.SetValue(cstrRegValPath, strNewRepository);
                         delegateKey.Close();
 
                         iDssLog_.Debug(cstrClassNameOptionManager, cstrMethodNameGetRepositoryConfigFilePath, cstrInfoMethodEnd);
                         // The method recurses on the new path. Each repository that holds its own
                         // redirect file sends the call one level further. It stops at a repository
                         // without one, or when the registry write fails.
-                        return GetRepositoryConfigFilePath(@strTargetName, out strRepositoryConfigPath);
+                        return GetRepositoryConfigFilePath(strTargetName, out strRepositoryConfigPath);
                     }
                     catch
                     {
-                        repositoryPathChangeSccess = false;
+                        repositoryPathChangeSuccess = false;
                         return false;
                     }
                 }
@@ -550,10 +550,10 @@ namespace OptionManagement
                         {
                             // Write-access probe: creating and deleting a temporary file tells
                             // whether new profiles can later be saved to this folder.
-                            var strHasErrorFilePath = $"{strUserProf}\\AccessRight.dat";
-                            var errorFileWriter = File.CreateText(strHasErrorFilePath);
-                            errorFileWriter.Close();
-                            File.Delete(strHasErrorFilePath);
+                            var strAccessRightFilePath = $"{strUserProf}\\AccessRight.dat";
+                            var accessRightWriter = File.CreateText(strAccessRightFilePath);
+                            accessRightWriter.Close();
+                            File.Delete(strAccessRightFilePath);
                         }
                         catch
                         {
@@ -692,16 +692,16 @@ namespace OptionManagement
             {
                 //通知起動ではマージ処理を行わない
                 //両IDのマージ処理
-                var cfgDataStandardDefault = new XmlDocument();
-                var cfgDataLocal = new XmlDocument();
                 var cfgDataRepository = new XmlDocument();
+                var cfgDataLocal = new XmlDocument();
+                var cfgDataLocalRepository = new XmlDocument();
                 var xmlRepository = new OptionXML.OptionXml(strRepositoryConfigPath);
                 var xmlLocal = new OptionXML.OptionXml(GetUserLocalConfigFilePath());
                 var xmlLocalRepository = new OptionXML.OptionXml(GetUserLocalConfigFilePath() + cstrExtRepo);
                 //ファイルロードの結果を別々に保持しておく
-                bool blnRepositoryLoad = xmlRepository.FileLoad(ref cfgDataStandardDefault);
+                bool blnRepositoryLoad = xmlRepository.FileLoad(ref cfgDataRepository);
                 bool blnLocalLoad = xmlLocal.FileLoad(ref cfgDataLocal);
-                bool blnLocalRepositoryLoad = xmlLocalRepository.FileLoad(ref cfgDataRepository);
+                bool blnLocalRepositoryLoad = xmlLocalRepository.FileLoad(ref cfgDataLocalRepository);
 
                 if (!blnRepositoryLoad || !blnLocalLoad || !blnLocalRepositoryLoad)
                 {
@@ -709,15 +709,15 @@ namespace OptionManagement
                     return false;
                 }
 
-                bool streamPortChange = false;
+                bool bMergeChanged = false;
 
-                if (!MergeStartupProfile(ref cfgDataLocal, ref cfgDataStandardDefault, ref cfgDataRepository, out streamPortChange))
+                if (!MergeStartupProfile(ref cfgDataLocal, ref cfgDataRepository, ref cfgDataLocalRepository, out bMergeChanged))
                 {
                     iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameSelectRepositoryConfigFile, "MergeStartupProfile is failed");
                     return false;
                 }
                 //マージで変更があった場合のみローカルプロファイルを保存する
-                if (streamPortChange)
+                if (bMergeChanged)
                 {
                     xmlLocal.FileSave(cfgDataLocal);
                 }
@@ -946,8 +946,7 @@ namespace OptionManagement
         {
             try
             {
-                DateTime dtDst = DateTime.ParseExact(strSrc, cstrCnvFormat, null);
-                return dtDst;
+                return DateTime.ParseExact(strSrc, cstrCnvFormat, null);
             }
             catch (Exception)
             {
@@ -1131,8 +1130,8 @@ namespace OptionManagement
         /// </summary>
         private bool InitIdentifierData()
         {
-            // This resets the ID to enabled, type 1 and the current Windows user name, so that a
-            // profile used by an admin login also works for a normal user login.
+            // This resets the ID to enabled, the User category and the current Windows user name,
+            // so that a profile used by an admin login also works for a normal user login.
             iDssLog_.Info(cstrClassNameOptionManager, cstrMethodNameInitIdentifierData, cstrInfoMethodStart);
             if (emSysMode_ == ModuleType.typeDM)
             {
@@ -1142,8 +1141,8 @@ namespace OptionManagement
                     iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameInitIdentifierData, cstrErrorFailedGetCfgIdAuthorIdentifier);
                     return false;
                 }
-                clsAuthorId.uiEnable = 1u;
-                clsAuthorId.uiType = 1u;
+                clsAuthorId.uiEnable = 1;
+                clsAuthorId.uiType = (uint)UserManagementCategory.User;
                 clsAuthorId.strLoginID = Environment.UserName;
                 if (SetCfgIdAuthorIdentifier(clsAuthorId) != Return.retSuccess)
                 {
@@ -1159,8 +1158,8 @@ namespace OptionManagement
                     iDssLog_.Error(cstrClassNameOptionManager, cstrMethodNameInitIdentifierData, cstrErrorFailedGetCfgIdTranscriptionistIdentifier);
                     return false;
                 }
-                clsStenoId.uiEnable = 1u;
-                clsStenoId.uiType = 1u;
+                clsStenoId.uiEnable = 1;
+                clsStenoId.uiType = (uint)UserManagementCategory.User;
                 clsStenoId.strLoginID = Environment.UserName;
                 if (SetCfgIdTranscriptionistIdentifier(clsStenoId) != Return.retSuccess)
                 {
@@ -1188,8 +1187,7 @@ namespace OptionManagement
             // destination already has one with the same name. Attributes found only in the source
             // are not added.
             xnDst.InnerXml = xnSrc.InnerXml;
-            XmlAttributeCollection xacColl = xnSrc.Attributes;
-            foreach (XmlAttribute xaSrc in xacColl)
+            foreach (XmlAttribute xaSrc in xnSrc.Attributes)
             {
                 XmlAttribute xaDst = xnDst.Attributes[xaSrc.Name];
                 if (xaDst != null)
@@ -1206,20 +1204,20 @@ namespace OptionManagement
         public static string GetMinozaProfileBasePath(string subFolderName)
         {
             var myRoamingFolderPath = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            var traceMinozaFolder = Path.Combine(myRoamingFolderPath, "Minoza");
+            var minozaFolderPath = Path.Combine(myRoamingFolderPath, "Minoza");
             if (!String.IsNullOrEmpty(subFolderName))
             {
-                traceMinozaFolder = Path.Combine(traceMinozaFolder, subFolderName);
+                minozaFolderPath = Path.Combine(minozaFolderPath, subFolderName);
             }
 
             // A trailing backslash is guaranteed so callers can append a file name directly, as
             // GetPreferenceFilePath does.
-            if (!traceMinozaFolder.EndsWith("\\"))
+            if (!minozaFolderPath.EndsWith("\\"))
             {
-                traceMinozaFolder += "\\";
+                minozaFolderPath += "\\";
             }
 
-            return traceMinozaFolder;
+            return minozaFolderPath;
         }
         #endregion
     }

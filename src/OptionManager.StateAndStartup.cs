@@ -58,7 +58,7 @@ namespace OptionManagement
         private const string cstrMethodNameSetUsrWcTranscribeBar = "SetUsrWcTranscribeBar";
         private const string cstrMethodNameTerminate = "Terminate";
         private const string cstrMethodNameUpdateConfigFile = "UpdateConfigFile";
-        private const string cstrMethodNameUpdatePrefernceFile = "UpdatePreferenceFile";
+        private const string cstrMethodNameUpdatePreferenceFile = "UpdatePreferenceFile";
 
         private const string cstrErrorDirectoryNotExists = "Directory not exists";
         private const string cstrErrorFailedApplyFile = "Apply of a profile or preference file is failed";
@@ -183,7 +183,7 @@ namespace OptionManagement
         /// <summary>リポジトリに接続できるか</summary>
         private bool repositorySuccess = true;
         /// <summary>リダイレクトによるリポジトリパスの書き換えに成功したか</summary>
-        private bool repositoryPathChangeSccess = true;
+        private bool repositoryPathChangeSuccess = true;
         /// <summary>リポジトリのフォルダが存在したか</summary>
         private bool folderExist = true;
         /// <summary>接続確認を済ませたか</summary>

@@ -254,7 +254,7 @@ namespace OptionManagement
         /// Copies the GroupIdentifier content for the user kind from xdocSrc into xdocDest. The
         /// strbUserTop path is built but not used.
         /// </summary>
-        private static void ReplaceGourpProperty(UserType userType, XmlDocument xdocDest, XmlDocument xdocSrc)
+        private static void ReplaceGroupProperty(UserType userType, XmlDocument xdocDest, XmlDocument xdocSrc)
         {
             StringBuilder strbUserTop = new StringBuilder();
             strbUserTop.AppendFormat(cstrUserTopXPath,
@@ -412,7 +412,7 @@ namespace OptionManagement
             XmlDocument xdocBuf = (XmlDocument)xnBuf;
             XmlNode xnBufSpecific = xnBuf.SelectSingleNode(strbXPathUserTop.ToString());
             XmlNode xnBufParent = xnBufSpecific.ParentNode;
-            xnBufParent.ReplaceChild(((XmlDocument)xnBuf).ImportNode(xnSrc, true), xnBufSpecific);
+            xnBufParent.ReplaceChild(xdocBuf.ImportNode(xnSrc, true), xnBufSpecific);
 
             CopyOtherSuccession(
                  UserManagementCategory.User
@@ -423,7 +423,7 @@ namespace OptionManagement
                 , true
                 );
 
-            clsDstOptMgr.OdProfileData.XML = (XmlDocument)xnBuf;
+            clsDstOptMgr.OdProfileData.XML = xdocBuf;
 
             if (clsSrcOptMgr != null) {
                 ReplaceIdInformationManagement(clsDstOptMgr.OdProfileData.XML, clsSrcOptMgr.OdProfileData.XML);
@@ -480,7 +480,7 @@ namespace OptionManagement
             XmlDocument xdocBuf = (XmlDocument)xnBuf;
             XmlNode xnBufSpecific = xnBuf.SelectSingleNode(strbXPathUserTop.ToString());
             XmlNode xnBufParent = xnBufSpecific.ParentNode;
-            xnBufParent.ReplaceChild(((XmlDocument)xnBuf).ImportNode(xnSrc, true), xnBufSpecific);
+            xnBufParent.ReplaceChild(xdocBuf.ImportNode(xnSrc, true), xnBufSpecific);
 
             // OdDefaultData is dereferenced here even when a source manager was given, so the
             // argument check above requires it.
@@ -495,7 +495,7 @@ namespace OptionManagement
 
             // This swap has to come before the steps below, which read and write OdProfileData.XML
             // and must see the new document.
-            clsDstOptMgr.OdProfileData.XML = (XmlDocument)xnBuf;
+            clsDstOptMgr.OdProfileData.XML = xdocBuf;
 
             if (clsSrcOptMgr != null) {
                 ReplaceIdInformationManagement(clsDstOptMgr.OdProfileData.XML, clsSrcOptMgr.OdProfileData.XML);
@@ -912,7 +912,7 @@ namespace OptionManagement
 
             ArrayList arrUnlock = new ArrayList();
             if (!filterXPath(arrAtrbXPath, arrUnlock, xnDst.Name, true)) { return false; }
-            if (!changOrderXPath(ref arrUnlock)) { return false; }
+            if (!changeOrderXPath(ref arrUnlock)) { return false; }
 
             foreach (string strXPath in arrUnlock) {
                 XmlNode xnTarget = xnDst.SelectSingleNode(strXPath);
@@ -1001,7 +1001,7 @@ namespace OptionManagement
                 XmlAttribute xa = xac[i];
                 string strValue = (xa.Value.IndexOf('\'') < 0) ? "'" + xa.Value + "'" : "concat('" + xa.Value.Replace("'", "',\"'\",'") + "')";
                 StringBuilder strbBuf = new StringBuilder();
-                strbBuf.AppendFormat(cstrAttributeXPathFormat, xa.Name.ToString(), strValue);
+                strbBuf.AppendFormat(cstrAttributeXPathFormat, xa.Name, strValue);
                 strbXPath.Insert(0, strbBuf.ToString());
             }
             strbXPath.Insert(0, xmlNode.Name);
@@ -1039,7 +1039,7 @@ namespace OptionManagement
         /// its ancestor. For example "/Profile/A/B" splits into 4 parts and "/Profile/A" into 3, so
         /// the 4-part path is emitted first. Paths of equal depth keep their input order.
         /// </summary>
-        private bool changOrderXPath(ref ArrayList arr)
+        private bool changeOrderXPath(ref ArrayList arr)
         {
             SortedDictionary<int, ArrayList> sdic = new SortedDictionary<int, ArrayList>();
             ArrayList arrCp = new ArrayList(arr);
